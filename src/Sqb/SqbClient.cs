@@ -30,7 +30,7 @@ namespace Moonlit.Sqb
             return sn + " " + sign;
         }
 
-        public async Task<ActivateResult> Activate(string code, string appId, string deviceId, string vendorSn, string vendorKey)
+        public async Task<ActiveResult> Activate(string code, string appId, string deviceId, string vendorSn, string vendorKey)
         {
             var data = new
             {
@@ -39,7 +39,7 @@ namespace Moonlit.Sqb
                 device_id = deviceId,
             };
 
-            var result = await Post<ActivateResult>("/terminal/activate", data, vendorSn, vendorKey);
+            var result = await Post<ActiveResult>("/terminal/activate", data, vendorSn, vendorKey);
 
             return result;
         }

@@ -1,0 +1,11 @@
+using System;
+
+namespace Moonlit.Utility
+{
+    public class MoonlitFaultException : Exception
+    {
+        public MoonlitFaultException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+}
