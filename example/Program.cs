@@ -37,9 +37,9 @@ namespace Moonlit.Sqb.Example
             {
                 await client.CheckIn(terminal.TerminalSn, terminal.TerminalKey, "device-1");
             }
-            catch (MoonlitFaultException ex)
+            catch (MoonlitValidationException ex)
             {
-                Console.WriteLine($"check in with the old key refused: {ex.Message} / {ex.InnerException.Message}");
+                Console.WriteLine($"check in with the old key refused: {ex.Message}");
             }
         }
     }

@@ -2,6 +2,8 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Testing;
 using Moonlit.Sqb.Stubs;
 using Moonlit.Utility;
 using Xunit;
@@ -13,16 +15,18 @@ namespace Moonlit.Sqb.Tests
         private readonly SqbServerStub _server = new SqbServerStub("vendor-1", "vendor-key", "code-1");
         private readonly SqbClient _client;
         private readonly HttpClient _httpClient;
+        private readonly FakeLogCollector _logs;
 
         public SqbClientTests()
         {
             var services = new ServiceCollection();
-            services.AddLogging();
+            services.AddLogging(builder => builder.AddFakeLogging().SetMinimumLevel(LogLevel.Debug));
             services.ConfigureHttpClientDefaults(builder => builder.ConfigurePrimaryHttpMessageHandler(() => _server));
             services.AddSingleton<SqbClient>();
             var provider = services.BuildServiceProvider();
             _client = provider.GetRequiredService<SqbClient>();
             _httpClient = provider.GetRequiredService<IHttpClientFactory>().CreateClient();
+            _logs = provider.GetRequiredService<FakeLogCollector>();
         }
 
         private Task<ActiveResult> Activate()
@@ -44,6 +48,7 @@ namespace Moonlit.Sqb.Tests
             Assert.NotEmpty(terminal.TerminalKey);
             Assert.Equal(new[] { "Mvendor-1", "Stub merchant of vendor vendor-1", "Svendor-1", "Stub store of vendor vendor-1" },
                 new[] { terminal.MerchantSn, terminal.MerchantName, terminal.StoreSn, terminal.StoreName });
+            Assert.DoesNotContain(_logs.GetSnapshot(), x => x.Message.Contains(terminal.TerminalKey));
         }
 
         [Fact]
@@ -55,7 +60,7 @@ namespace Moonlit.Sqb.Tests
 
             Assert.Equal(terminal.TerminalSn, checkIn.TerminalSn);
             Assert.NotEqual(terminal.TerminalKey, checkIn.TerminalKey);
-            await Assert.ThrowsAsync<MoonlitFaultException>(() => _client.CheckIn(terminal.TerminalSn, terminal.TerminalKey, "device-1"));
+            await Assert.ThrowsAsync<MoonlitValidationException>(() => _client.CheckIn(terminal.TerminalSn, terminal.TerminalKey, "device-1"));
         }
 
         [Fact]
@@ -83,13 +88,12 @@ namespace Moonlit.Sqb.Tests
         }
 
         [Fact]
-        public async Task ServerErrorReachesCallerAsFaultWithValidationInside()
+        public async Task ServerErrorReachesCallerAsValidationException()
         {
             await Activate();
 
-            var fault = await Assert.ThrowsAsync<MoonlitFaultException>(Activate);
+            var validation = await Assert.ThrowsAsync<MoonlitValidationException>(Activate);
 
-            var validation = Assert.IsType<MoonlitValidationException>(fault.InnerException);
             Assert.Equal("ILLEGAL_CODE:activation code unknown or used", validation.Message);
         }
     }

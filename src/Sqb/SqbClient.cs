@@ -86,7 +86,7 @@ namespace Moonlit.Sqb
 
             var rsp = await httpClient.SendAsync(req);
             var result = await rsp.Content.ReadAsStringAsync();
-            _logger.LogDebug("execute request: " + url + " result: " + result);
+            _logger.LogDebug("execute request: " + url);
 
             try
             {
@@ -98,7 +98,7 @@ namespace Moonlit.Sqb
 
                 return parsedResult.Result;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not MoonlitValidationException)
             {
                 throw new MoonlitFaultException($"处理收钱吧返回值失败, 请求: {url}, 返回值{result}, 反序列化类型 {typeof(TResult)}", ex);
             }
