@@ -39,9 +39,7 @@ namespace Moonlit.Sqb
                 device_id = deviceId,
             };
 
-            var result = await Post<ActiveResult>("/terminal/activate", data, vendorSn, vendorKey);
-
-            return result;
+            return await Post<ActiveResult>("/terminal/activate", data, vendorSn, vendorKey);
         }
 
         public async Task<CheckInResult> CheckIn(string terminalSn, string terminalKey, string deviceId)
@@ -52,9 +50,7 @@ namespace Moonlit.Sqb
                 device_id = deviceId
             };
 
-            var result = await Post<CheckInResult>("/terminal/checkin", data, terminalSn, terminalKey);
-
-            return result;
+            return await Post<CheckInResult>("/terminal/checkin", data, terminalSn, terminalKey);
         }
 
         public async Task<QueryResult> QueryClientSn(string terminalSn, string terminalKey, string clientSn)
@@ -65,9 +61,7 @@ namespace Moonlit.Sqb
                 client_sn = clientSn,
             };
 
-            var result = await Post<QueryResult>("/upay/v2/query", data, terminalSn, terminalKey);
-
-            return result;
+            return await Post<QueryResult>("/upay/v2/query", data, terminalSn, terminalKey);
         }
 
         private async Task<TResult> Post<TResult>(string url, object postData, string sn, string key)
