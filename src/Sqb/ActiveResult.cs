@@ -3,12 +3,12 @@ using Newtonsoft.Json;
 namespace Moonlit.Sqb
 {
     /// <summary>
-    /// 激活接口返回结果的实体类 / Sqb entity model
+    /// 激活接口返回结果的实体类 / Activation result
     /// </summary>
     public class ActiveResult
     {
         /// <summary>
-        /// 通道终端号 / Client terminal号
+        /// 通道终端号 / Client terminal sn
         /// </summary>
         [JsonProperty("terminal_sn")]
         public string TerminalSn { get; set; }
